@@ -1,0 +1,333 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+
+public class CertificateReader
+{
+  private const uint ProvRsaFull = 1;
+  private const uint AtSignature = 2;
+  private const uint CryptMachineKeySet = 32;
+  private const uint CryptUserKeySet = 4096;
+  private const uint KeyProvInfoPropId = 2;
+  private const uint AtKeyExchange = 1;
+  private const uint Pkcs7AsnEncoding = 65536;
+  private const uint RsaCspPublicKeyBlob = 19;
+  private static uint encodingType;
+  private bool loaded;
+  private string[] providerTypeNames;
+  private string[] keySpecNames;
+  private X509Certificate certificate;
+  private string containerName;
+  private string providerName;
+  private uint providerType;
+  private uint keySpec;
+  private uint keySize;
+  private byte[] exponent;
+  private byte[] modulus;
+  [NonSerialized]
+  internal string cachedText;
+
+  public string ContainerName
+  {
+    get
+    {
+      return this.containerName;
+    }
+  }
+
+  public string ProviderName
+  {
+    get
+    {
+      return this.providerName;
+    }
+  }
+
+  public uint ValidityFlags
+  {
+    get
+    {
+      return this.providerType;
+    }
+  }
+
+  public uint KeySpec
+  {
+    get
+    {
+      return this.keySpec;
+    }
+  }
+
+  public X509Certificate Certificate
+  {
+    get
+    {
+      return this.certificate;
+    }
+  }
+
+  public uint KeySize
+  {
+    get
+    {
+      return this.keySize;
+    }
+  }
+
+  public byte[] Exponent
+  {
+    get
+    {
+      return this.exponent;
+    }
+  }
+
+  public byte[] Modulus
+  {
+    get
+    {
+      return this.modulus;
+    }
+  }
+
+  public CertificateReader()
+  {
+    int index = 13;
+    this.providerTypeNames = new string[]
+    {
+      null,
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      null,
+      null,
+      null,
+      null,
+      null,
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      null,
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      Module.DecodeString("", index),
+      Module.DecodeString("", index)
+    };
+    this.keySpecNames = new string[]
+    {
+      null,
+      Module.DecodeString("", index),
+      Module.DecodeString("", index)
+    };
+  }
+
+  public bool ImportPfxCertificate(string fileName, ref string password)
+  {
+    IntPtr store = IntPtr.Zero;
+    IntPtr certContext = IntPtr.Zero;
+    IntPtr buffer = IntPtr.Zero;
+    uint size = 0;
+    bool flag = false;
+    if (!File.Exists(fileName))
+      return flag;
+    byte[] data = CertificateReader.ReadFile(fileName);
+    if (data == null)
+      return flag;
+    if (data.Length == 0)
+      return flag;
+    HandleInfo cryptBlob = new HandleInfo();
+    cryptBlob.Id = data.Length;
+    cryptBlob.Handle = Marshal.AllocHGlobal(data.Length);
+    Marshal.Copy(data, 0, cryptBlob.Handle, data.Length);
+    if (!CryptApi.PFXIsPFXBlob(ref cryptBlob))
+      return flag;
+    store = CryptApi.PFXImportCertStore(ref cryptBlob, password, CertificateReader.CryptUserKeySet);
+    password = (string) null;
+    if (store == IntPtr.Zero)
+    {
+      string errorMessage = new Win32Exception(Marshal.GetLastWin32Error()).Message;
+      Marshal.FreeHGlobal(cryptBlob.Handle);
+      return flag;
+    }
+    Marshal.FreeHGlobal(cryptBlob.Handle);
+    while ((certContext = CryptApi.CertEnumCertificatesInStore(store, certContext)) != IntPtr.Zero)
+    {
+      if (!CryptApi.CertGetCertificateContextProperty(certContext, 2U, IntPtr.Zero, ref size))
+        continue;
+      buffer = Marshal.AllocHGlobal((int) size);
+      if (!CryptApi.CertGetCertificateContextProperty(certContext, 2U, buffer, ref size))
+        continue;
+      FileEntry certInfo = (FileEntry) Marshal.PtrToStructure(buffer, typeof (FileEntry));
+      Marshal.FreeHGlobal(buffer);
+      buffer = IntPtr.Zero;
+      this.containerName = certInfo.FileName;
+      this.providerName = certInfo.AlternateFileName;
+      this.providerType = certInfo.AttributesLow;
+      this.keySpec = certInfo.Flags;
+      this.certificate = new X509Certificate(certContext);
+      flag = true;
+      break;
+    }
+    if (buffer != IntPtr.Zero)
+      Marshal.FreeHGlobal(buffer);
+    if (certContext != IntPtr.Zero)
+      CryptApi.CertFreeCertificateContext(certContext);
+    if (store != IntPtr.Zero)
+      CryptApi.CertCloseStore(store, 0U);
+    return flag;
+  }
+
+  public IntPtr FindCertificateHandle(string fileName, string password)
+  {
+    byte[] numArray = (byte[]) null;
+    HandleInfo cryptBlob = new HandleInfo();
+    int messageIndex = 11;
+    IntPtr store = IntPtr.Zero;
+    IntPtr certContext = IntPtr.Zero;
+    IntPtr buffer = IntPtr.Zero;
+    uint size = 0;
+    try
+    {
+      numArray = CertificateReader.ReadFile(fileName);
+      if (numArray == null)
+        return IntPtr.Zero;
+      if (numArray.Length == 0)
+        return IntPtr.Zero;
+      cryptBlob = new HandleInfo();
+      cryptBlob.Id = numArray.Length;
+      cryptBlob.Handle = Marshal.AllocHGlobal(numArray.Length);
+      Marshal.Copy(numArray, 0, cryptBlob.Handle, numArray.Length);
+      if (!CryptApi.PFXIsPFXBlob(ref cryptBlob))
+        throw new Exception(string.Format(Module.DecodeString("", messageIndex), (object) fileName));
+      store = CryptApi.PFXImportCertStore(ref cryptBlob, password, CertificateReader.CryptUserKeySet);
+      password = (string) null;
+      if (store == IntPtr.Zero)
+      {
+        string message = new Win32Exception(Marshal.GetLastWin32Error()).Message;
+        int lastWin32Error = Marshal.GetLastWin32Error();
+        Marshal.FreeHGlobal(cryptBlob.Handle);
+        throw new Exception(string.Format(Module.DecodeString("", messageIndex), (object) message, (object) lastWin32Error));
+      }
+      Marshal.FreeHGlobal(cryptBlob.Handle);
+      while ((certContext = CryptApi.CertEnumCertificatesInStore(store, certContext)) != IntPtr.Zero)
+      {
+        if (!CryptApi.CertGetCertificateContextProperty(certContext, 2U, IntPtr.Zero, ref size))
+          continue;
+        buffer = Marshal.AllocHGlobal((int) size);
+        if (CryptApi.CertGetCertificateContextProperty(certContext, 2U, buffer, ref size))
+          break;
+      }
+    }
+    finally
+    {
+      if (buffer != IntPtr.Zero)
+        Marshal.FreeHGlobal(buffer);
+      if (store != IntPtr.Zero)
+        CryptApi.CertCloseStore(store, 0U);
+    }
+    return certContext;
+  }
+
+  private bool ReadPublicKey(X509Certificate certificate)
+  {
+    byte[] decoded = (byte[]) null;
+    byte[] publicKey = certificate.GetPublicKey();
+    uint cbStructInfo = 0U;
+    if (!CryptApi.CryptDecodeObject(CertificateReader.encodingType, CertificateReader.RsaCspPublicKeyBlob, publicKey, (uint) publicKey.Length, 0U, (byte[]) null, ref cbStructInfo))
+      return false;
+    decoded = new byte[cbStructInfo];
+    CryptApi.CryptDecodeObject(CertificateReader.encodingType, CertificateReader.RsaCspPublicKeyBlob, publicKey, (uint) publicKey.Length, 0U, decoded, ref cbStructInfo);
+    PacketHeader header = new PacketHeader();
+    int headerSize = Marshal.SizeOf((object) header);
+    IntPtr headerBuffer = Marshal.AllocHGlobal(headerSize);
+    Marshal.Copy(decoded, 0, headerBuffer, headerSize);
+    header = (PacketHeader) Marshal.PtrToStructure(headerBuffer, typeof (PacketHeader));
+    Marshal.FreeHGlobal(headerBuffer);
+    this.keySize = header.Flags;
+    byte[] bytes = BitConverter.GetBytes(header.Reserved);
+    Array.Reverse((Array) bytes);
+    this.exponent = bytes;
+    int modulusLength = (int) header.Flags / 8;
+    byte[] modulusBytes = new byte[modulusLength];
+    try
+    {
+      Array.Copy((Array) decoded, headerSize, (Array) modulusBytes, 0, modulusLength);
+      Array.Reverse((Array) modulusBytes);
+      this.modulus = modulusBytes;
+    }
+    catch (Exception)
+    {
+      return false;
+    }
+    return true;
+  }
+
+  public override string ToString()
+  {
+    return string.Format(Module.DecodeString("", 10), (object) this.ContainerName, (object) this.ProviderName, (object) this.ValidityFlags, (object) this.providerTypeNames[this.ValidityFlags], (object) this.KeySpec, (object) this.keySpecNames[this.KeySpec], (object) this.Certificate.ToString(true), (object) this.KeySize);
+  }
+
+  public bool AcquireCryptContext(string containerName, string providerName, uint providerType)
+  {
+    IntPtr phProv = IntPtr.Zero;
+    if (containerName == null)
+      return false;
+    if (providerName == null)
+      return false;
+    if (providerType == 0U)
+      return false;
+    if (!CryptApi.CryptAcquireContext(ref phProv, containerName, providerName, providerType, 16U))
+    {
+      CertificateReader.CreateError(Marshal.GetLastWin32Error());
+      return false;
+    }
+    return true;
+  }
+
+  internal bool CreateRsaKeyContainer(string containerName, string providerName, int providerType)
+  {
+    CspParameters parameters = new CspParameters();
+    parameters.KeyContainerName = containerName;
+    parameters.ProviderName = providerName;
+    parameters.ProviderType = providerType;
+    RSACryptoServiceProvider provider = new RSACryptoServiceProvider(parameters);
+    provider.PersistKeyInCsp = false;
+    provider.Clear();
+    return true;
+  }
+
+  private static byte[] ReadFile(string fileName)
+  {
+    if (!File.Exists(fileName))
+      return (byte[]) null;
+    Stream stream = (Stream) new FileStream(fileName, FileMode.Open, FileAccess.Read);
+    int length = (int) stream.Length;
+    byte[] buffer = new byte[length];
+    stream.Seek(0L, SeekOrigin.Begin);
+    stream.Read(buffer, 0, length);
+    stream.Close();
+    return buffer;
+  }
+
+  private static void CreateError(int errorCode)
+  {
+    new Win32Exception(errorCode);
+  }
+
+  static CertificateReader()
+  {
+    CertificateReader.encodingType = 65537U;
+  }
+}

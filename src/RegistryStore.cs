@@ -1,0 +1,110 @@
+using System;
+using Microsoft.Win32;
+
+static public class RegistryStore
+{
+    internal static RegistryKey RootKey;
+
+    static RegistryStore()
+    {
+        RootKey = Registry.CurrentUser.CreateSubKey(PositionBook.DecodeString("", 17), RegistryKeyPermissionCheck.ReadWriteSubTree);
+    }
+
+    public static int Count
+    {
+        get { return KeyNames.Length; }
+    }
+
+    public static string DefaultValue
+    {
+        get
+        {
+            string value = (string)RootKey.GetValue(string.Empty, string.Empty);
+            if (value.Length > 0 && RootKey.OpenSubKey(value) == null)
+            {
+                RootKey.SetValue(string.Empty, string.Empty, RegistryValueKind.String);
+                value = string.Empty;
+            }
+            return value;
+        }
+        set
+        {
+            RootKey.SetValue(string.Empty, value, RegistryValueKind.String);
+        }
+    }
+
+    public static void DeleteKey(string name)
+    {
+        RootKey.DeleteSubKeyTree(name);
+    }
+
+    public static string[] KeyNames
+    {
+        get
+        {
+            string[] names = RootKey.GetSubKeyNames();
+            Array.Sort<string>(names);
+            return names;
+        }
+    }
+
+    public static bool MigrateKey(string oldName, string newName)
+    {
+        bool result = false;
+        RegistryKey registryKey = RootKey.OpenSubKey(oldName, RegistryKeyPermissionCheck.ReadSubTree);
+        if (registryKey == null)
+        {
+            return result;
+        }
+        registryKey.Close();
+        if (RootKey.OpenSubKey(newName) != null)
+        {
+            return result;
+        }
+        if (!CopyKey(RootKey, oldName, newName))
+        {
+            return result;
+        }
+        string defaultName = DefaultValue;
+        DeleteKey(oldName);
+        if (oldName == SharedWindowState.SharedText)
+        {
+            SharedWindowState.SharedText = newName;
+        }
+        if (oldName == defaultName)
+        {
+            DefaultValue = newName;
+        }
+        result = true;
+        return result;
+    }
+
+    private static bool CopyKey(RegistryKey root, string oldName, string newName)
+    {
+        RegistryKey registryKey;
+        registryKey = root.CreateSubKey(newName);
+        CopyTree(root.OpenSubKey(oldName), registryKey);
+        return true;
+    }
+
+    private static void CopyTree(RegistryKey source, RegistryKey target)
+    {
+        string[] valueNames = source.GetValueNames();
+        for (int i = 0; i < valueNames.Length; i++)
+        {
+            string text = valueNames[i];
+            object value = source.GetValue(text);
+            RegistryValueKind valueKind = source.GetValueKind(text);
+            target.SetValue(text, value, valueKind);
+        }
+
+        string[] subKeyNames = source.GetSubKeyNames();
+        for (int i = 0; i < subKeyNames.Length; i++)
+        {
+            string text = subKeyNames[i];
+            RegistryKey registryKey = source.OpenSubKey(text);
+            RegistryKey registryKey2 = target.CreateSubKey(text);
+            CopyTree(registryKey, registryKey2);
+        }
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Diagnostics;
+using System.Management;
+
+/// <summary>Looks up an installed service and the file version of its executable.</summary>
+internal class ServiceInfo
+{
+	public ServiceInfo(string serviceName = "SydatecVdmSvc")
+	{
+		this.ServiceName = serviceName;
+		Load();
+	}
+
+	private readonly string ServiceName;
+	private string _currentServiceExecutable;
+	private string _currentServiceVersion;
+
+	private string GetServiceName()
+	{
+		return ServiceName;
+	}
+
+	public string GetBinaryPath()
+	{
+		return _currentServiceExecutable;
+	}
+
+	public string GetFileVersionText()
+	{
+		return _currentServiceVersion;
+	}
+
+	public void Load()
+	{
+		string executable;
+		var path = GetPathForService(GetServiceName(), out executable);
+		_currentServiceExecutable = executable;
+		_currentServiceVersion = GetVersionForService(path);
+	}
+
+	static string GetVersionForService(string path)
+	{
+		if (!string.IsNullOrEmpty(path))
+			return FileVersionInfo.GetVersionInfo(path)
+				.FileVersion;
+
+		return null;
+	}
+
+	static string GetPathForService(string serviceName, out string executable)
+	{
+		const int key = 18;
+		string path = "";
+		executable = null;
+
+		string[] properties = new string[] { PositionBook.DecodeString("", key), PositionBook.DecodeString("", key) };
+		using (var searcher = new ManagementObjectSearcher(new SelectQuery(PositionBook.DecodeString("", key),
+			string.Format(PositionBook.DecodeString("", key), EscapeWql(serviceName)), properties)))
+		{
+			foreach (ManagementObject service in searcher.Get())
+			{
+				foreach (PropertyData property in service.Properties)
+				{
+					string name = property.Name;
+					if (name == PositionBook.DecodeString("", key))
+					{
+						if (property.Value != null)
+							path = property.Value.ToString();
+					}
+					else if (name == PositionBook.DecodeString("", key))
+					{
+						if (property.Value != null)
+							executable = property.Value.ToString();
+					}
+				}
+			}
+		}
+
+		path = path.Replace(PositionBook.DecodeString("", key), "");
+		return path;
+	}
+
+	static string EscapeWql(string value)
+	{
+		if (string.IsNullOrEmpty(value))
+			return value;
+
+		return value.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"");
+	}
+}
