@@ -14,7 +14,7 @@ public static class MatrixOps
     {
         if (A.GetLength(1) != B.GetLength(0))
         {
-            throw new System.Exception(PositionBook.DecodeString("", 8));
+            throw new System.Exception(Module.DecodeString("", 8));
         }
         float[,] C = new float[A.GetLength(0), B.GetLength(1)];
         for (int i = 0; i < C.GetLength(0); i++)
@@ -156,7 +156,7 @@ public class OverlayManager : System.IDisposable
 
     public void AddMessage(IntPtr owner, int number, string message, int x, int y, int width, int height, bool state = false)
     {
-        string text = string.Format(PositionBook.DecodeString("", 13), message, number + 1);
+        string text = string.Format(Module.DecodeString("", 13), message, number + 1);
         if (Forms != null && Forms.Count == 1)
         {
             IntPtr existing = UpdateForm(0, text, state);
@@ -170,7 +170,7 @@ public class OverlayManager : System.IDisposable
 
     public void AddPositionedMessage(IntPtr owner, int number, string message, int x, int y, int width, int height, bool state = false)
     {
-        IntPtr handle = AddForm(owner, string.Format(PositionBook.DecodeString("", 18), message, number + 1), state, true);
+        IntPtr handle = AddForm(owner, string.Format(Module.DecodeString("", 18), message, number + 1), state, true);
         ForwardToRenderer(handle, x, y, width, height);
     }
 

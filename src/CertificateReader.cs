@@ -177,6 +177,7 @@ public class CertificateReader
       this.providerType = certInfo.AttributesLow;
       this.keySpec = certInfo.Flags;
       this.certificate = new X509Certificate(certContext);
+      this.ReadPublicKey(this.certificate);
       flag = true;
       break;
     }

@@ -268,13 +268,13 @@ public class CryptoHelper{
 		CertificateReader reader = new CertificateReader();
 		reader.ImportPfxCertificate(certificatePath, ref password);
 		CspParameters parameters = new CspParameters();
-		parameters.KeyContainerName = reader.KeyContainerName;
+		parameters.KeyContainerName = reader.ContainerName;
 		RSACryptoServiceProvider provider = new RSACryptoServiceProvider(parameters);
 		byte[] data = EncodeUnicode(text);
 		byte[] signature = provider.SignData(data, new SHA1CryptoServiceProvider());
 		X509Certificate certificate = reader.Certificate;
 		SignedData result = SignedData.Create(certificate.GetRawCertData(), signature);
-		reader.AcquireCryptContext(reader.KeyContainerName, reader.ProviderName, reader.ValidityFlags);
+		reader.AcquireCryptContext(reader.ContainerName, reader.ProviderName, reader.ValidityFlags);
 		return result;
 	}
 

@@ -17,6 +17,7 @@ internal sealed class HiddenWindow : NativeWindow
 	internal HiddenWindow()
 	{
 		CreateParams cp = new CreateParams();
+		cp.Caption = string.Empty;
 		this.CreateHandle(cp);
 	}
 

@@ -7,7 +7,7 @@ static public class RegistryMirror
 
     static RegistryMirror()
     {
-        RootKey = Registry.CurrentUser.CreateSubKey(PositionBook.DecodeString("", 5), RegistryKeyPermissionCheck.ReadWriteSubTree);
+        RootKey = Registry.CurrentUser.CreateSubKey(Module.DecodeString("", 5), RegistryKeyPermissionCheck.ReadWriteSubTree);
     }
 
     public static int Count
@@ -65,12 +65,13 @@ static public class RegistryMirror
         {
             return result;
         }
+        string defaultName = DefaultValue;
         DeleteKey(oldName);
         if (oldName == SharedWindowState.SharedText)
         {
             SharedWindowState.SharedText = newName;
         }
-        if (oldName == RegistryStore.DefaultValue)
+        if (oldName == defaultName)
         {
             DefaultValue = newName;
         }

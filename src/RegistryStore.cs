@@ -5,9 +5,11 @@ static public class RegistryStore
 {
     internal static RegistryKey RootKey;
 
+    public static ScreenMagnifier Formatter;
+
     static RegistryStore()
     {
-        RootKey = Registry.CurrentUser.CreateSubKey(PositionBook.DecodeString("", 17), RegistryKeyPermissionCheck.ReadWriteSubTree);
+        RootKey = Registry.CurrentUser.CreateSubKey(Module.DecodeString("", 17), RegistryKeyPermissionCheck.ReadWriteSubTree);
     }
 
     public static int Count

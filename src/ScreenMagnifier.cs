@@ -323,7 +323,7 @@ public class ScreenMagnifier : IDisposable
 
         NativeMethods.GetClientRect(this._host.Handle, ref this._sourceRect);
 
-        this._magWindow = NativeMethods.CreateWindowEx(0, PositionBook.DecodeString("", 2), PositionBook.DecodeString("", 2), 0x40000000 | 0x2 | 0x10000000,
+        this._magWindow = NativeMethods.CreateWindowEx(0, Module.DecodeString("", 2), Module.DecodeString("", 2), 0x40000000 | 0x2 | 0x10000000,
                                         this._sourceRect.left, this._sourceRect.top, this._sourceRect.right, this._sourceRect.bottom, this._host.Handle, IntPtr.Zero, hInstance, IntPtr.Zero);
 
         if (this._magWindow != IntPtr.Zero)

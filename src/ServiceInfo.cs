@@ -53,21 +53,21 @@ internal class ServiceInfo
 		string path = "";
 		executable = null;
 
-		string[] properties = new string[] { PositionBook.DecodeString("", key), PositionBook.DecodeString("", key) };
-		using (var searcher = new ManagementObjectSearcher(new SelectQuery(PositionBook.DecodeString("", key),
-			string.Format(PositionBook.DecodeString("", key), EscapeWql(serviceName)), properties)))
+		string[] properties = new string[] { Module.DecodeString("", key), Module.DecodeString("", key) };
+		using (var searcher = new ManagementObjectSearcher(new SelectQuery(Module.DecodeString("", key),
+			string.Format(Module.DecodeString("", key), EscapeWql(serviceName)), properties)))
 		{
 			foreach (ManagementObject service in searcher.Get())
 			{
 				foreach (PropertyData property in service.Properties)
 				{
 					string name = property.Name;
-					if (name == PositionBook.DecodeString("", key))
+					if (name == Module.DecodeString("", key))
 					{
 						if (property.Value != null)
 							path = property.Value.ToString();
 					}
-					else if (name == PositionBook.DecodeString("", key))
+					else if (name == Module.DecodeString("", key))
 					{
 						if (property.Value != null)
 							executable = property.Value.ToString();
@@ -76,7 +76,7 @@ internal class ServiceInfo
 			}
 		}
 
-		path = path.Replace(PositionBook.DecodeString("", key), "");
+		path = path.Replace(Module.DecodeString("", key), "");
 		return path;
 	}
 

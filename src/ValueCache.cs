@@ -235,9 +235,9 @@ public sealed partial class ValueCache
 			return false;
 		}
 		this.SetKeyName(keyName);
-		object obj = registryKey.GetValue(PositionBook.DecodeString("", 10), 0);
+		object obj = registryKey.GetValue(Module.DecodeString("", 10), 0);
 		this.firstFlag = Convert.ToBoolean(obj);
-		obj = registryKey.GetValue(PositionBook.DecodeString("", 10), 0);
+		obj = registryKey.GetValue(Module.DecodeString("", 10), 0);
 		this.secondFlag = Convert.ToBoolean(obj);
 		this.entryCount = 0;
 		string[] rowNames = registryKey.GetSubKeyNames();
@@ -319,31 +319,31 @@ public sealed partial class ValueCache
 		string text = string.Empty;
 		if ((sides & NativeInterop.OptionFlags.Read) != 0)
 		{
-			text += PositionBook.DecodeString("", 13);
+			text += Module.DecodeString("", 13);
 		}
 		if ((sides & NativeInterop.OptionFlags.Write) != 0)
 		{
 			if (text.Length > 0)
 			{
-				text += PositionBook.DecodeString("", 13);
+				text += Module.DecodeString("", 13);
 			}
-			text += PositionBook.DecodeString("", 13);
+			text += Module.DecodeString("", 13);
 		}
 		if ((sides & NativeInterop.OptionFlags.Create) != 0)
 		{
 			if (text.Length > 0)
 			{
-				text += PositionBook.DecodeString("", 13);
+				text += Module.DecodeString("", 13);
 			}
-			text += PositionBook.DecodeString("", 13);
+			text += Module.DecodeString("", 13);
 		}
 		if ((sides & NativeInterop.OptionFlags.Delete) != 0)
 		{
 			if (text.Length > 0)
 			{
-				text += PositionBook.DecodeString("", 13);
+				text += Module.DecodeString("", 13);
 			}
-			text += PositionBook.DecodeString("", 13);
+			text += Module.DecodeString("", 13);
 		}
 		return text;
 	}
@@ -378,7 +378,7 @@ public sealed partial class ValueCache
 
 	public bool SaveToRegistry(bool overwrite = false)
 	{
-		bool exists = Array.IndexOf<string>(RegistryMirror.DefaultValue(), this.GetKeyName()) >= 0;
+		bool exists = Array.IndexOf<string>(RegistryMirror.KeyNames, this.GetKeyName()) >= 0;
 		if (exists && !overwrite)
 		{
 			return false;
@@ -392,8 +392,8 @@ public sealed partial class ValueCache
 		{
 			return false;
 		}
-		registryKey.SetValue(PositionBook.DecodeString("", 10), this.firstFlag ? 1 : 0, RegistryValueKind.DWord);
-		registryKey.SetValue(PositionBook.DecodeString("", 10), this.secondFlag ? 1 : 0, RegistryValueKind.DWord);
+		registryKey.SetValue(Module.DecodeString("", 10), this.firstFlag ? 1 : 0, RegistryValueKind.DWord);
+		registryKey.SetValue(Module.DecodeString("", 10), this.secondFlag ? 1 : 0, RegistryValueKind.DWord);
 		int count = this.rowCount;
 		for (int row = 0; row < count; row++)
 		{
@@ -610,7 +610,7 @@ public sealed partial class ValueCache
 			}
 			else
 			{
-				array[i] = numerator.ToString() + PositionBook.DecodeString("", 6) + denominator.ToString();
+				array[i] = numerator.ToString() + Module.DecodeString("", 6) + denominator.ToString();
 			}
 		}
 		return array;

@@ -9,15 +9,15 @@ public static class WindowHooks
 		Enabled = 1
 	}
 
-	public delegate void FirstSlot(IntPtr hwnd);
+	public delegate void FirstSlot(int width, int height, int bitsPerPixel);
 
 	public delegate void MoveSlot(IntPtr hwnd, NativeInterop.Bounds bounds, NativeInterop.Layout layout, bool firstFlag, bool secondFlag);
 
-	public delegate void ResizeSlot(IntPtr hwnd);
+	public delegate void ResizeSlot(HookMode mode);
 
-	public delegate void FocusSlot(IntPtr hwnd);
+	public delegate void FocusSlot();
 
-	public delegate void CloseSlot(IntPtr hwnd);
+	public delegate void CloseSlot();
 
 	internal static FirstSlot FirstCurrent;
 

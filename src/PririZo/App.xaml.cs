@@ -32,7 +32,7 @@ namespace PririZo
 
             currentAppName = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
             SignedLicense license = SignedLicense.FromText("<signed-license>");
-            if (license != null && !license.IsIssued())
+            if (license != null && !license.IsIssued)
             {
                 isExpired = false;
             }
