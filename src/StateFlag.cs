@@ -1,0 +1,5 @@
+/// <summary>How HandleOwner takes a new buffer.</summary>
+internal enum StateFlag
+{
+	Cleared = 1
+}
