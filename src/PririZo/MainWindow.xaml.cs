@@ -10,6 +10,15 @@ namespace PririZo
         public MainWindow()
         {
             InitializeComponent();
+            WindowHooks.SetFocusCurrent(() =>
+            {
+                if (WindowState == WindowState.Minimized)
+                {
+                    WindowState = WindowState.Normal;
+                }
+                Activate();
+            });
+            Closed += (sender, e) => WindowHooks.Release();
         }
 
         public string CurrentAppName
