@@ -74,9 +74,9 @@ public static class MatrixOps
         int iRow = matArray.GetLength(0);
         // 矩阵的列数
         int iColumn = matArray.GetLength(1);
-        for (int j = 0; j < iColumn; j++)
+        for (int j = 0; j < iRow; j++)
         {
-            for (int i = 0; i < iRow; i++)
+            for (int i = 0; i < iColumn; i++)
             {
                 matList.Add(matArray[j, i]);
             }

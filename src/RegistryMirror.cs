@@ -20,10 +20,15 @@ static public class RegistryMirror
         get
         {
             string value = (string)RootKey.GetValue(string.Empty, string.Empty);
-            if (value.Length > 0 && RootKey.OpenSubKey(value) == null)
+            RegistryKey registryKey = value.Length > 0 ? RootKey.OpenSubKey(value) : null;
+            if (value.Length > 0 && registryKey == null)
             {
                 RootKey.SetValue(string.Empty, string.Empty, RegistryValueKind.String);
                 value = string.Empty;
+            }
+            else if (registryKey != null)
+            {
+                registryKey.Close();
             }
             return value;
         }
@@ -57,8 +62,10 @@ static public class RegistryMirror
             return result;
         }
         registryKey.Close();
-        if (RootKey.OpenSubKey(newName) != null)
+        registryKey = RootKey.OpenSubKey(newName);
+        if (registryKey != null)
         {
+            registryKey.Close();
             return result;
         }
         if (!CopyKey(RootKey, oldName, newName))
@@ -106,5 +113,7 @@ static public class RegistryMirror
             RegistryKey registryKey2 = target.CreateSubKey(text);
             CopyTree(registryKey, registryKey2);
         }
+        source.Close();
+        target.Close();
     }
 }

@@ -22,10 +22,15 @@ static public class RegistryStore
         get
         {
             string value = (string)RootKey.GetValue(string.Empty, string.Empty);
-            if (value.Length > 0 && RootKey.OpenSubKey(value) == null)
+            RegistryKey registryKey = value.Length > 0 ? RootKey.OpenSubKey(value) : null;
+            if (value.Length > 0 && registryKey == null)
             {
                 RootKey.SetValue(string.Empty, string.Empty, RegistryValueKind.String);
                 value = string.Empty;
+            }
+            else if (registryKey != null)
+            {
+                registryKey.Close();
             }
             return value;
         }
@@ -59,8 +64,10 @@ static public class RegistryStore
             return result;
         }
         registryKey.Close();
-        if (RootKey.OpenSubKey(newName) != null)
+        registryKey = RootKey.OpenSubKey(newName);
+        if (registryKey != null)
         {
+            registryKey.Close();
             return result;
         }
         if (!CopyKey(RootKey, oldName, newName))
@@ -108,5 +115,7 @@ static public class RegistryStore
             RegistryKey registryKey2 = target.CreateSubKey(text);
             CopyTree(registryKey, registryKey2);
         }
+        source.Close();
+        target.Close();
     }
 }

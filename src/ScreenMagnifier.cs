@@ -18,7 +18,7 @@ public class ScreenMagnifier : IDisposable
         this._host = Host; this._zoom = 1.0F;
 
         this._hostHandle = Host.Handle;
-        this._hostStyle = NativeMethods.GetWindowLong(this._hostHandle, -16);
+        this._hostStyle = NativeMethods.GetWindowLong(this._hostHandle, -20);
 
         this._host.Resize += new EventHandler(this.Host_Resize);
         this._host.FormClosing += new FormClosingEventHandler(this.Host_FormClosing);
@@ -149,12 +149,12 @@ public class ScreenMagnifier : IDisposable
             if (!value)
             {
                 this._host.FormBorderStyle = FormBorderStyle.Sizable;
-                NativeMethods.SetWindowLong(this._hostHandle, -20, this._hostStyle & 0x80000);
+                NativeMethods.SetWindowLong(this._hostHandle, -20, this._hostStyle | 0x80000);
             }
             else
             {
                 this._host.FormBorderStyle = FormBorderStyle.None;
-                NativeMethods.SetWindowLong(this._hostHandle, -20, this._hostStyle & 0x80000 | 32);
+                NativeMethods.SetWindowLong(this._hostHandle, -20, this._hostStyle | 0x80000 | 32);
             }
             this._fullScreen = value;
         }

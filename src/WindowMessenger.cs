@@ -86,7 +86,7 @@ public static class WindowMessenger
     #region Activate Existing Instance
     public static void ActivateExistingInstance()
     {
-        IntPtr hWnd = NativeMethods2.FindWindow("WindowsForms10.Window.8.app", string.Empty);
+        IntPtr hWnd = NativeMethods2.FindWindow("WindowsForms10.Window.8.app", null);
 
         if (hWnd != NativeInterop.NullHandle)
         {

@@ -75,7 +75,7 @@ namespace PririZo
             if (Environment.OSVersion.Version.Major < 6)
             {
                 System.Windows.MessageBox.Show("Unstable System!!!", currentAppName, MessageBoxButton.OK, MessageBoxImage.Hand);
-                Application.Current.Shutdown();
+                Application.Current?.Shutdown();
                 return;
             }
 

@@ -33,6 +33,8 @@ namespace PririZo.Tests
 			float[,] b = { { 7, 8 }, { 9, 10 }, { 11, 12 } };
 			Assert.Equal(new float[,] { { 58, 64 }, { 139, 154 } }, MatrixOps.Multiply(a, b));
 			Assert.Throws<Exception>(() => MatrixOps.Multiply(a, a));
+			// a matrix flattens row by row, whatever its shape
+			Assert.Equal(new float[] { 1, 2, 3, 4, 5, 6 }, MatrixOps.Flatten(a));
 		}
 
 		[Fact]

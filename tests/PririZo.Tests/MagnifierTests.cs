@@ -37,16 +37,20 @@ namespace PririZo.Tests
 		public void BordersHiddenSetsBorderAndExtendedStyle()
 		{
 			using (Form form = Desktop.ShowForm("borders"))
-			using (ScreenMagnifier magnifier = new ScreenMagnifier(form))
 			{
-				magnifier.BordersHidden = true;
-				Assert.True(magnifier.BordersHidden);
-				Assert.Equal(FormBorderStyle.None, form.FormBorderStyle);
-				Assert.Equal(0x20, NativeMethods.GetWindowLong(form.Handle, -20));
+				// the host's own extended style (topmost) stays; layered stays, transparent follows the borders
+				NativeMethods.SetWindowLong(form.Handle, -20, 0x8);
+				using (ScreenMagnifier magnifier = new ScreenMagnifier(form))
+				{
+					magnifier.BordersHidden = true;
+					Assert.True(magnifier.BordersHidden);
+					Assert.Equal(FormBorderStyle.None, form.FormBorderStyle);
+					Assert.Equal(0x80028, NativeMethods.GetWindowLong(form.Handle, -20));
 
-				magnifier.BordersHidden = false;
-				Assert.Equal(FormBorderStyle.Sizable, form.FormBorderStyle);
-				Assert.Equal(0, NativeMethods.GetWindowLong(form.Handle, -20));
+					magnifier.BordersHidden = false;
+					Assert.Equal(FormBorderStyle.Sizable, form.FormBorderStyle);
+					Assert.Equal(0x80008, NativeMethods.GetWindowLong(form.Handle, -20));
+				}
 			}
 		}
 	}
