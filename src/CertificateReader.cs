@@ -192,7 +192,7 @@ public class CertificateReader
 
   public IntPtr FindCertificateHandle(string fileName, string password)
   {
-    byte[] numArray = (byte[]) null;
+    byte[] data = (byte[]) null;
     HandleInfo cryptBlob = new HandleInfo();
     int messageIndex = 11;
     IntPtr store = IntPtr.Zero;
@@ -201,15 +201,15 @@ public class CertificateReader
     uint size = 0;
     try
     {
-      numArray = CertificateReader.ReadFile(fileName);
-      if (numArray == null)
+      data = CertificateReader.ReadFile(fileName);
+      if (data == null)
         return IntPtr.Zero;
-      if (numArray.Length == 0)
+      if (data.Length == 0)
         return IntPtr.Zero;
       cryptBlob = new HandleInfo();
-      cryptBlob.Id = numArray.Length;
-      cryptBlob.Handle = Marshal.AllocHGlobal(numArray.Length);
-      Marshal.Copy(numArray, 0, cryptBlob.Handle, numArray.Length);
+      cryptBlob.Id = data.Length;
+      cryptBlob.Handle = Marshal.AllocHGlobal(data.Length);
+      Marshal.Copy(data, 0, cryptBlob.Handle, data.Length);
       if (!CryptApi.PFXIsPFXBlob(ref cryptBlob))
         throw new Exception(string.Format(Module.DecodeString("", messageIndex), (object) fileName));
       store = CryptApi.PFXImportCertStore(ref cryptBlob, password, CertificateReader.CryptUserKeySet);

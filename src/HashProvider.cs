@@ -8,9 +8,9 @@ internal class HashProvider {
 
     public HashProvider() {}
     private class Sha256Hasher : IByteTransform {
-        public byte[] Transform(byte[] A_0) {
+        public byte[] Transform(byte[] data) {
             // Always returns a 32-byte digest.
-            return sha256.ComputeHash(A_0);
+            return sha256.ComputeHash(data);
         }
         
         private System.Security.Cryptography.SHA256Managed sha256 = new System.Security.Cryptography.SHA256Managed();

@@ -42,11 +42,11 @@ internal sealed class HiddenWindow : NativeWindow
 
 			if(WindowHooks.FirstCurrent != null)
 			{
-				int nCommand = (int)m.WParam;
-				int nLParam = (int)m.LParam;
-				int wLo = nLParam & 0xFFFF;
-				int wHi = nLParam >> 16;
-				WindowHooks.FirstCurrent(wLo, wHi, nCommand);
+				int bitsPerPixel = (int)m.WParam;
+				int resolution = (int)m.LParam;
+				int width = resolution & 0xFFFF;
+				int height = resolution >> 16;
+				WindowHooks.FirstCurrent(width, height, bitsPerPixel);
 			}
 		}
 		else if(m.Msg == WM_SETTINGCHANGE && (int)m.WParam == SPI_SETWORKAREA)

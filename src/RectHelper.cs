@@ -12,13 +12,13 @@ internal static class RectHelper
 	static extern bool IsWindowVisible(IntPtr hWnd);
 
 	/// <summary>Whether the window is visible.</summary>
-	public static bool p(IntPtr hwnd)
+	public static bool IsVisible(IntPtr hwnd)
 	{
 		return IsWindowVisible(hwnd);
 	}
 
 	/// <summary>Whether the window has a sizing border.</summary>
-	public static bool q(IntPtr hwnd)
+	public static bool HasSizingBorder(IntPtr hwnd)
 	{
 		return (NativeMethods.GetWindowLong(hwnd, GWL_STYLE) & WS_THICKFRAME) != 0;
 	}

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using tom = System.Drawing;
+using System.Drawing;
 
 public class ScreenMagnifier : IDisposable
 {
@@ -186,7 +186,7 @@ public class ScreenMagnifier : IDisposable
 
     private void Timer_Tick(object sender, EventArgs e)
     {
-        tom.Rectangle clientRectangle = this._host.ClientRectangle;
+        Rectangle clientRectangle = this._host.ClientRectangle;
         this.SetSize(clientRectangle.Width, clientRectangle.Height);
     }
 
@@ -212,18 +212,18 @@ public class ScreenMagnifier : IDisposable
             return;
         }
 
-        ScreenRect t = new ScreenRect();
-        ScreenPoint p = new ScreenPoint();
+        ScreenRect source = new ScreenRect();
+        ScreenPoint origin = new ScreenPoint();
 
-        NativeMethods.ClientToScreen(this._hostHandle, ref p);
+        NativeMethods.ClientToScreen(this._hostHandle, ref origin);
 
-        int num = (int)(Width / this._zoom);
-        int num1 = (int)(Height / this._zoom);
+        int sourceWidth = (int)(Width / this._zoom);
+        int sourceHeight = (int)(Height / this._zoom);
 
-        t.left = p.X;
-        t.top = p.Y;
-        t.right = t.left + num;
-        t.bottom = t.top + num1;
+        source.left = origin.X;
+        source.top = origin.Y;
+        source.right = source.left + sourceWidth;
+        source.bottom = source.top + sourceHeight;
 
         if (this._host == null || this._host.IsDisposed)
         {
@@ -231,7 +231,7 @@ public class ScreenMagnifier : IDisposable
             return;
         }
 
-        NativeMethods.MagSetWindowSource(this._magWindow, t);
+        NativeMethods.MagSetWindowSource(this._magWindow, source);
         NativeMethods.SetWindowPos(this._hostHandle, NativeMethods.HWND_TOPMOST, 0, 0, 0, 0, 0x13);
         NativeMethods.InvalidateRect(this._magWindow, IntPtr.Zero, true);
     }
@@ -318,7 +318,7 @@ public class ScreenMagnifier : IDisposable
         IntPtr hInstance = NativeMethods.GetModuleHandle(null);
 
         this._host.AllowTransparency = true;
-        this._host.TransparencyKey = tom.Color.Empty;
+        this._host.TransparencyKey = Color.Empty;
         this._host.Opacity = 255.0;
 
         NativeMethods.GetClientRect(this._host.Handle, ref this._sourceRect);

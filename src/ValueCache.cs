@@ -84,11 +84,11 @@ public sealed partial class ValueCache
 
 	public static int ParseScaled(int value, string text)
 	{
-		int num = text.IndexOf('/');
-		if (num >= 0)
+		int slash = text.IndexOf('/');
+		if (slash >= 0)
 		{
-			int numerator = int.Parse(text.Substring(0, num).Trim());
-			int denominator = int.Parse(text.Substring(num + 1).Trim());
+			int numerator = int.Parse(text.Substring(0, slash).Trim());
+			int denominator = int.Parse(text.Substring(slash + 1).Trim());
 			return ValueCache.Scale(value, numerator, denominator);
 		}
 		return int.Parse(text);
@@ -115,14 +115,14 @@ public sealed partial class ValueCache
 
 	public ValueCache.CacheEntry BuildEntry(int row, int column)
 	{
-		string[] array = this.FormatFields(row, column);
+		string[] fields = this.FormatFields(row, column);
 		ValueCache.CacheEntry result = default(ValueCache.CacheEntry);
 		result.Row = row;
 		result.Column = column;
-		result.FirstText = array[0];
-		result.SecondText = array[1];
-		result.ThirdText = array[2];
-		result.FourthText = array[3];
+		result.FirstText = fields[0];
+		result.SecondText = fields[1];
+		result.ThirdText = fields[2];
+		result.FourthText = fields[3];
 		return result;
 	}
 
@@ -191,8 +191,8 @@ public sealed partial class ValueCache
 		List<ValueCache.CacheEntry> list = new List<ValueCache.CacheEntry>();
 		for (int i = 0; i < this.rowCount; i++)
 		{
-			int num = this.columnCounts[i];
-			for (int j = 0; j < num; j++)
+			int columns = this.columnCounts[i];
+			for (int j = 0; j < columns; j++)
 			{
 				list.Add(this.BuildEntry(i, j));
 			}
@@ -203,8 +203,8 @@ public sealed partial class ValueCache
 	public List<ValueCache.CacheEntry> GetEntriesAt(int row)
 	{
 		List<ValueCache.CacheEntry> list = new List<ValueCache.CacheEntry>();
-		int num = this.columnCounts[row];
-		for (int i = 0; i < num; i++)
+		int columns = this.columnCounts[row];
+		for (int i = 0; i < columns; i++)
 		{
 			list.Add(this.BuildEntry(row, i));
 		}
@@ -213,12 +213,12 @@ public sealed partial class ValueCache
 
 	public static bool TryParseTriple(string text, out int numerator, out int denominator, out int value)
 	{
-		int num = text.IndexOf('/');
-		if (num >= 0)
+		int slash = text.IndexOf('/');
+		if (slash >= 0)
 		{
 			value = 0;
-			numerator = int.Parse(text.Substring(0, num).Trim());
-			denominator = int.Parse(text.Substring(num + 1).Trim());
+			numerator = int.Parse(text.Substring(0, slash).Trim());
+			denominator = int.Parse(text.Substring(slash + 1).Trim());
 			return true;
 		}
 		value = int.Parse(text.Trim());
@@ -452,13 +452,13 @@ public sealed partial class ValueCache
 
 	private static int CompareNumeric(string first, string second)
 	{
-		int num;
-		if (int.TryParse(first, out num))
+		int firstNumber;
+		if (int.TryParse(first, out firstNumber))
 		{
-			int num2;
-			if (int.TryParse(second, out num2))
+			int secondNumber;
+			if (int.TryParse(second, out secondNumber))
 			{
-				return num - num2;
+				return firstNumber - secondNumber;
 			}
 			return 0;
 		}

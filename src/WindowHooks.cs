@@ -11,7 +11,7 @@ public static class WindowHooks
 
 	public delegate void FirstSlot(int width, int height, int bitsPerPixel);
 
-	public delegate void MoveSlot(IntPtr hwnd, NativeInterop.Bounds bounds, NativeInterop.Layout layout, bool firstFlag, bool secondFlag);
+	public delegate void MoveSlot(IntPtr hwnd, NativeInterop.Bounds bounds, NativeInterop.Layout layout, bool isVisible, bool hasSizingBorder);
 
 	public delegate void ResizeSlot(HookMode mode);
 
@@ -160,6 +160,6 @@ internal class WinEventHook : IDisposable
 		NativeInterop.Bounds bounds = default(NativeInterop.Bounds);
 		NativeInterop.Layout layout = NativeMethods2.GetWindowThreadInfo(hwnd);
 		NativeMethods2.GetWindowRect(hwnd, out bounds);
-		WindowHooks.MoveCurrent(hwnd, bounds, layout, RectHelper.p(hwnd), RectHelper.q(hwnd));
+		WindowHooks.MoveCurrent(hwnd, bounds, layout, RectHelper.IsVisible(hwnd), RectHelper.HasSizingBorder(hwnd));
 	}
 }

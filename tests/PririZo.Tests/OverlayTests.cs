@@ -11,7 +11,7 @@ namespace PririZo.Tests
 		{
 			NativeInterop.Bounds bounds = Desktop.WindowRect(form.Handle);
 			Assert.Equal(new[] { left, top, right, bottom }, new[] { bounds.Left, bounds.Top, bounds.Right, bounds.Bottom });
-			Assert.True(RectHelper.p(form.Handle));
+			Assert.True(RectHelper.IsVisible(form.Handle));
 			uint key, flags;
 			byte alpha;
 			Assert.True(Desktop.GetLayeredWindowAttributes(form.Handle, out key, out alpha, out flags));
