@@ -46,7 +46,7 @@ public class CertificateReader
     }
   }
 
-  public uint ValidityFlags
+  public uint ProviderType
   {
     get
     {
@@ -148,9 +148,9 @@ public class CertificateReader
     if (data.Length == 0)
       return flag;
     HandleInfo cryptBlob = new HandleInfo();
-    cryptBlob.Id = data.Length;
-    cryptBlob.Handle = Marshal.AllocHGlobal(data.Length);
-    Marshal.Copy(data, 0, cryptBlob.Handle, data.Length);
+    cryptBlob.Size = data.Length;
+    cryptBlob.Data = Marshal.AllocHGlobal(data.Length);
+    Marshal.Copy(data, 0, cryptBlob.Data, data.Length);
     if (!CryptApi.PFXIsPFXBlob(ref cryptBlob))
       return flag;
     store = CryptApi.PFXImportCertStore(ref cryptBlob, password, CertificateReader.CryptUserKeySet);
@@ -158,10 +158,10 @@ public class CertificateReader
     if (store == IntPtr.Zero)
     {
       string errorMessage = new Win32Exception(Marshal.GetLastWin32Error()).Message;
-      Marshal.FreeHGlobal(cryptBlob.Handle);
+      Marshal.FreeHGlobal(cryptBlob.Data);
       return flag;
     }
-    Marshal.FreeHGlobal(cryptBlob.Handle);
+    Marshal.FreeHGlobal(cryptBlob.Data);
     while ((certContext = CryptApi.CertEnumCertificatesInStore(store, certContext)) != IntPtr.Zero)
     {
       if (!CryptApi.CertGetCertificateContextProperty(certContext, 2U, IntPtr.Zero, ref size))
@@ -172,10 +172,10 @@ public class CertificateReader
       FileEntry certInfo = (FileEntry) Marshal.PtrToStructure(buffer, typeof (FileEntry));
       Marshal.FreeHGlobal(buffer);
       buffer = IntPtr.Zero;
-      this.containerName = certInfo.FileName;
-      this.providerName = certInfo.AlternateFileName;
-      this.providerType = certInfo.AttributesLow;
-      this.keySpec = certInfo.Flags;
+      this.containerName = certInfo.ContainerName;
+      this.providerName = certInfo.ProviderName;
+      this.providerType = certInfo.ProviderType;
+      this.keySpec = certInfo.KeySpec;
       this.certificate = new X509Certificate(certContext);
       this.ReadPublicKey(this.certificate);
       flag = true;
@@ -207,9 +207,9 @@ public class CertificateReader
       if (data.Length == 0)
         return IntPtr.Zero;
       cryptBlob = new HandleInfo();
-      cryptBlob.Id = data.Length;
-      cryptBlob.Handle = Marshal.AllocHGlobal(data.Length);
-      Marshal.Copy(data, 0, cryptBlob.Handle, data.Length);
+      cryptBlob.Size = data.Length;
+      cryptBlob.Data = Marshal.AllocHGlobal(data.Length);
+      Marshal.Copy(data, 0, cryptBlob.Data, data.Length);
       if (!CryptApi.PFXIsPFXBlob(ref cryptBlob))
         throw new Exception(string.Format(Module.DecodeString("", messageIndex), (object) fileName));
       store = CryptApi.PFXImportCertStore(ref cryptBlob, password, CertificateReader.CryptUserKeySet);
@@ -218,10 +218,10 @@ public class CertificateReader
       {
         string message = new Win32Exception(Marshal.GetLastWin32Error()).Message;
         int lastWin32Error = Marshal.GetLastWin32Error();
-        Marshal.FreeHGlobal(cryptBlob.Handle);
+        Marshal.FreeHGlobal(cryptBlob.Data);
         throw new Exception(string.Format(Module.DecodeString("", messageIndex), (object) message, (object) lastWin32Error));
       }
-      Marshal.FreeHGlobal(cryptBlob.Handle);
+      Marshal.FreeHGlobal(cryptBlob.Data);
       while ((certContext = CryptApi.CertEnumCertificatesInStore(store, certContext)) != IntPtr.Zero)
       {
         if (!CryptApi.CertGetCertificateContextProperty(certContext, 2U, IntPtr.Zero, ref size))
@@ -256,11 +256,11 @@ public class CertificateReader
     Marshal.Copy(decoded, 0, headerBuffer, headerSize);
     header = (PacketHeader) Marshal.PtrToStructure(headerBuffer, typeof (PacketHeader));
     Marshal.FreeHGlobal(headerBuffer);
-    this.keySize = header.Flags;
-    byte[] bytes = BitConverter.GetBytes(header.Reserved);
+    this.keySize = header.BitLength;
+    byte[] bytes = BitConverter.GetBytes(header.PublicExponent);
     Array.Reverse((Array) bytes);
     this.exponent = bytes;
-    int modulusLength = (int) header.Flags / 8;
+    int modulusLength = (int) header.BitLength / 8;
     byte[] modulusBytes = new byte[modulusLength];
     try
     {
@@ -277,7 +277,7 @@ public class CertificateReader
 
   public override string ToString()
   {
-    return string.Format(Module.DecodeString("", 10), (object) this.ContainerName, (object) this.ProviderName, (object) this.ValidityFlags, (object) this.providerTypeNames[this.ValidityFlags], (object) this.KeySpec, (object) this.keySpecNames[this.KeySpec], (object) this.Certificate.ToString(true), (object) this.KeySize);
+    return string.Format(Module.DecodeString("", 10), (object) this.ContainerName, (object) this.ProviderName, (object) this.ProviderType, (object) this.providerTypeNames[this.ProviderType], (object) this.KeySpec, (object) this.keySpecNames[this.KeySpec], (object) this.Certificate.ToString(true), (object) this.KeySize);
   }
 
   public bool AcquireCryptContext(string containerName, string providerName, uint providerType)

@@ -274,7 +274,7 @@ public class CryptoHelper{
 		byte[] signature = provider.SignData(data, new SHA1CryptoServiceProvider());
 		X509Certificate certificate = reader.Certificate;
 		SignedData result = SignedData.Create(certificate.GetRawCertData(), signature);
-		reader.AcquireCryptContext(reader.ContainerName, reader.ProviderName, reader.ValidityFlags);
+		reader.AcquireCryptContext(reader.ContainerName, reader.ProviderName, reader.ProviderType);
 		return result;
 	}
 
@@ -288,7 +288,7 @@ public class CryptoHelper{
 		return valid;
 	}
 
-	public static string EncryptWithSessionKey(string text){
+	public static string HashText(string text){
 		IByteTransform hasher = HashProvider.CreateHasher();
 		byte[] hash = hasher.Transform(EncodeUnicode(text));
 		return ToBase64(hash);

@@ -6,14 +6,14 @@ using System.Runtime.InteropServices;
 internal struct FileEntry
 {
 	[MarshalAs(UnmanagedType.LPWStr)]
-	public string FileName;
+	public string ContainerName;
 
 	[MarshalAs(UnmanagedType.LPWStr)]
-	public string AlternateFileName;
+	public string ProviderName;
 
-	public uint AttributesLow;
+	public uint ProviderType;
 	public uint ProviderFlags;
 	public uint ParameterCount;
 	public IntPtr Parameters;
-	public uint Flags;
+	public uint KeySpec;
 }

@@ -1,10 +1,10 @@
 using System;
 using System.Runtime.InteropServices;
 
-/// <summary>CRYPT_DATA_BLOB: Id is the byte count, Handle the bytes.</summary>
+/// <summary>CRYPT_DATA_BLOB: Size is the byte count, Data the bytes.</summary>
 [StructLayout(LayoutKind.Sequential)]
 internal struct HandleInfo
 {
-	public int Id;
-	public IntPtr Handle;
+	public int Size;
+	public IntPtr Data;
 }

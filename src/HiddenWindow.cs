@@ -24,7 +24,7 @@ internal sealed class HiddenWindow : NativeWindow
 	[PermissionSet(SecurityAction.Demand, Name="FullTrust")] 
 	protected override void OnHandleChange()
 	{
-		SharedWindowState.ThreadHandle = this.Handle;
+		SharedWindowState.HiddenWindowHandle = this.Handle;
 		NativeMethods2.ChangeWindowMessageFilterEx(this.Handle, WindowMessenger.RegisteredMessage, NativeMethods2.MessageFilter.Allow, IntPtr.Zero);
 	}
 
@@ -35,9 +35,9 @@ internal sealed class HiddenWindow : NativeWindow
 		{
 			SharedWindowState.InitializeWindowState();
 
-			if(RegistryStore.Formatter != null)
+			if(RegistryStore.Magnifier != null)
 			{
-				RegistryStore.Formatter.Invert = false;
+				RegistryStore.Magnifier.Invert = false;
 			}
 
 			if(WindowHooks.FirstCurrent != null)
@@ -53,9 +53,9 @@ internal sealed class HiddenWindow : NativeWindow
 		{
 			SharedWindowState.InitializeWindowState();
 
-			if(RegistryStore.Formatter != null)
+			if(RegistryStore.Magnifier != null)
 			{
-				RegistryStore.Formatter.Invert = false;
+				RegistryStore.Magnifier.Invert = false;
 			}
 
 			if(WindowHooks.CloseCurrent != null)

@@ -81,11 +81,11 @@ static public class NativeInterop
 
     public struct Layout
     {
-        internal int Width;
-        internal int Height;
-        public Mode Priority;
-        public Point Origin;
-        public Point Offset;
-        public Bounds Area;
+        internal int Length;
+        internal int Flags;
+        public Mode ShowCommand;
+        public Point MinPosition;
+        public Point MaxPosition;
+        public Bounds NormalPosition;
     }
 }

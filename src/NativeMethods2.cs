@@ -42,10 +42,10 @@ internal static class NativeMethods2
 	static extern bool GetWindowPlacement(IntPtr hWnd, ref NativeInterop.Layout lpwndpl);
 
 	/// <summary>The window's placement (WINDOWPLACEMENT).</summary>
-	public static NativeInterop.Layout GetWindowThreadInfo(IntPtr hWnd)
+	public static NativeInterop.Layout GetWindowPlacement(IntPtr hWnd)
 	{
 		NativeInterop.Layout layout = new NativeInterop.Layout();
-		layout.Width = Marshal.SizeOf(typeof(NativeInterop.Layout));
+		layout.Length = Marshal.SizeOf(typeof(NativeInterop.Layout));
 		GetWindowPlacement(hWnd, ref layout);
 		return layout;
 	}

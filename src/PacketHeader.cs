@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-/// <summary>BLOBHEADER and RSAPUBKEY, the start of an RSA_CSP_PUBLICKEYBLOB: Flags is the bit length, Reserved the public exponent.</summary>
+/// <summary>BLOBHEADER and RSAPUBKEY, the start of an RSA_CSP_PUBLICKEYBLOB.</summary>
 [StructLayout(LayoutKind.Sequential)]
 internal struct PacketHeader
 {
@@ -9,6 +9,6 @@ internal struct PacketHeader
 	public ushort Unused;
 	public uint Algorithm;
 	public uint Magic;
-	public uint Flags;
-	public uint Reserved;
+	public uint BitLength;
+	public uint PublicExponent;
 }

@@ -74,9 +74,9 @@ static public class RegistryMirror
         }
         string defaultName = DefaultValue;
         DeleteKey(oldName);
-        if (oldName == SharedWindowState.SharedText)
+        if (oldName == SharedWindowState.CurrentKeyName)
         {
-            SharedWindowState.SharedText = newName;
+            SharedWindowState.CurrentKeyName = newName;
         }
         if (oldName == defaultName)
         {

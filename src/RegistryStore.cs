@@ -5,7 +5,7 @@ static public class RegistryStore
 {
     internal static RegistryKey RootKey;
 
-    public static ScreenMagnifier Formatter;
+    public static ScreenMagnifier Magnifier;
 
     static RegistryStore()
     {
@@ -76,9 +76,9 @@ static public class RegistryStore
         }
         string defaultName = DefaultValue;
         DeleteKey(oldName);
-        if (oldName == SharedWindowState.SharedText)
+        if (oldName == SharedWindowState.CurrentKeyName)
         {
-            SharedWindowState.SharedText = newName;
+            SharedWindowState.CurrentKeyName = newName;
         }
         if (oldName == defaultName)
         {

@@ -6,11 +6,11 @@ internal static class SharedWindowState
 {
 	private static Screen[] monitors;
 
-	public static IntPtr ThreadHandle;
+	public static IntPtr HiddenWindowHandle;
 
 	public static IntPtr WindowHandle;
 
-	public static string SharedText;
+	public static string CurrentKeyName;
 
 	public static bool IsLoaded
 	{
@@ -35,13 +35,13 @@ internal static class SharedWindowState
 		monitors = Screen.AllScreens;
 	}
 
-	public static int Revision()
+	public static int MonitorCount()
 	{
 		return Monitors.Length;
 	}
 
 	/// <summary>The primary monitor, which takes the rows past the last monitor.</summary>
-	public static Screen Current()
+	public static Screen PrimaryMonitor()
 	{
 		return Array.Find(Monitors, monitor => monitor.Primary);
 	}

@@ -53,9 +53,9 @@ public sealed partial class ValueCache
 
 	private bool placementsCurrent;
 
-	private bool firstFlag;
+	private bool primary;
 
-	private bool secondFlag;
+	private bool secondary;
 
 	private NativeInterop.StatusCode status;
 
@@ -236,9 +236,9 @@ public sealed partial class ValueCache
 		}
 		this.SetKeyName(keyName);
 		object obj = registryKey.GetValue(Module.DecodeString("", 10), 0);
-		this.firstFlag = Convert.ToBoolean(obj);
+		this.primary = Convert.ToBoolean(obj);
 		obj = registryKey.GetValue(Module.DecodeString("", 10), 0);
-		this.secondFlag = Convert.ToBoolean(obj);
+		this.secondary = Convert.ToBoolean(obj);
 		this.entryCount = 0;
 		string[] rowNames = registryKey.GetSubKeyNames();
 		Array.Sort<string>(rowNames, new Comparison<string>(ValueCache.CompareNumeric));
@@ -305,12 +305,12 @@ public sealed partial class ValueCache
 
 	public bool IsPrimary()
 	{
-		return this.firstFlag;
+		return this.primary;
 	}
 
-	public void SetIsSecondary(bool value)
+	public void SetIsPrimary(bool value)
 	{
-		this.firstFlag = value;
+		this.primary = value;
 		this.placementsCurrent = false;
 	}
 
@@ -356,9 +356,9 @@ public sealed partial class ValueCache
 		{
 			return result;
 		}
-		if (row < 0 || row >= SharedWindowState.Revision())
+		if (row < 0 || row >= SharedWindowState.MonitorCount())
 		{
-			this.BuildRowPlacements(row, SharedWindowState.Current());
+			this.BuildRowPlacements(row, SharedWindowState.PrimaryMonitor());
 		}
 		else if (!this.placementsCurrent)
 		{
@@ -392,8 +392,8 @@ public sealed partial class ValueCache
 		{
 			return false;
 		}
-		registryKey.SetValue(Module.DecodeString("", 10), this.firstFlag ? 1 : 0, RegistryValueKind.DWord);
-		registryKey.SetValue(Module.DecodeString("", 10), this.secondFlag ? 1 : 0, RegistryValueKind.DWord);
+		registryKey.SetValue(Module.DecodeString("", 10), this.primary ? 1 : 0, RegistryValueKind.DWord);
+		registryKey.SetValue(Module.DecodeString("", 10), this.secondary ? 1 : 0, RegistryValueKind.DWord);
 		int count = this.rowCount;
 		for (int row = 0; row < count; row++)
 		{
@@ -422,12 +422,12 @@ public sealed partial class ValueCache
 
 	public bool IsSecondary()
 	{
-		return this.secondFlag;
+		return this.secondary;
 	}
 
-	public void SetIsPrimary(bool value)
+	public void SetIsSecondary(bool value)
 	{
-		this.secondFlag = value;
+		this.secondary = value;
 		this.placementsCurrent = false;
 	}
 

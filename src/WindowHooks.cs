@@ -158,7 +158,7 @@ internal class WinEventHook : IDisposable
 			return;
 		}
 		NativeInterop.Bounds bounds = default(NativeInterop.Bounds);
-		NativeInterop.Layout layout = NativeMethods2.GetWindowThreadInfo(hwnd);
+		NativeInterop.Layout layout = NativeMethods2.GetWindowPlacement(hwnd);
 		NativeMethods2.GetWindowRect(hwnd, out bounds);
 		WindowHooks.MoveCurrent(hwnd, bounds, layout, RectHelper.IsVisible(hwnd), RectHelper.HasSizingBorder(hwnd));
 	}

@@ -68,11 +68,11 @@ namespace PririZo.Tests
 		}
 
 		[Fact]
-		public void SessionKeyIsTheSha256OfTheText()
+		public void HashTextIsTheSha256OfTheText()
 		{
 			using (SHA256 sha = SHA256.Create())
 			{
-				Assert.Equal(Convert.ToBase64String(sha.ComputeHash(Encoding.Unicode.GetBytes("text"))), CryptoHelper.EncryptWithSessionKey("text"));
+				Assert.Equal(Convert.ToBase64String(sha.ComputeHash(Encoding.Unicode.GetBytes("text"))), CryptoHelper.HashText("text"));
 			}
 		}
 	}

@@ -13,10 +13,10 @@ namespace PririZo.Tests
 			Assert.Equal(new[] { "alpha", "beta" }, Array.FindAll(keyNames(), name => name == "alpha" || name == "beta"));
 
 			setDefault("alpha");
-			SharedWindowState.SharedText = "alpha";
+			SharedWindowState.CurrentKeyName = "alpha";
 			Assert.True(migrateKey("alpha", "gamma"));
 			Assert.Equal("gamma", getDefault());
-			Assert.Equal("gamma", SharedWindowState.SharedText);
+			Assert.Equal("gamma", SharedWindowState.CurrentKeyName);
 			Assert.Equal(7L, root.OpenSubKey("gamma\\0").GetValue("3"));
 			Assert.DoesNotContain("alpha", keyNames());
 

@@ -116,7 +116,7 @@ namespace PririZo.Tests
 			cache.TrySetSlot(0, 0, "0", "0", "1/2", "1/1");
 			cache.TrySetSlot(0, 1, "1/2", "0", "1/2", "1/1");
 			cache.TrySetSlot(0, 2, "-100", "0", "200", "100");
-			Assert.Equal(1, SharedWindowState.Revision());
+			Assert.Equal(1, SharedWindowState.MonitorCount());
 
 			NativeInterop.Placement leftHalf = cache.GetSlot(0, 0);
 			NativeInterop.Placement rightHalf = cache.GetSlot(0, 1);

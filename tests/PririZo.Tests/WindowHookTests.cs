@@ -24,8 +24,8 @@ namespace PririZo.Tests
 				var move = Assert.Single(moves);
 				Assert.Equal(form.Handle, move.Item1);
 				Assert.Equal(Desktop.WindowRect(form.Handle), move.Item2);
-				Assert.Equal(move.Item2, move.Item3.Area);
-				Assert.Equal(NativeInterop.Mode.Normal, move.Item3.Priority);
+				Assert.Equal(move.Item2, move.Item3.NormalPosition);
+				Assert.Equal(NativeInterop.Mode.Normal, move.Item3.ShowCommand);
 				Assert.True(move.Item4);
 				Assert.True(move.Item5);
 
@@ -34,7 +34,7 @@ namespace PririZo.Tests
 				NativeMethods.SetWindowLong(form.Handle, -16, 0);
 				Desktop.SetForegroundWindow(form.Handle);
 				Assert.Equal(new[] { false, false }, new[] { moves[1].Item4, moves[1].Item5 });
-				Assert.Equal(NativeInterop.Mode.Low, moves[1].Item3.Priority);
+				Assert.Equal(NativeInterop.Mode.Low, moves[1].Item3.ShowCommand);
 
 				WindowHooks.Release();
 				Assert.Null(WindowHooks.GetMoveCurrent());
@@ -51,7 +51,7 @@ namespace PririZo.Tests
 			using (Form form = Desktop.ShowForm("display"))
 			using (ScreenMagnifier magnifier = new ScreenMagnifier(form))
 			{
-				RegistryStore.Formatter = magnifier;
+				RegistryStore.Magnifier = magnifier;
 				int[] display = null;
 				int closed = 0;
 				WindowHooks.SetFirstCurrent((width, height, bits) => display = new[] { width, height, bits });
@@ -77,7 +77,7 @@ namespace PririZo.Tests
 
 				WindowHooks.SetFirstCurrent(null);
 				WindowHooks.SetCloseCurrent(null);
-				RegistryStore.Formatter = null;
+				RegistryStore.Magnifier = null;
 			}
 		}
 
@@ -97,7 +97,7 @@ namespace PririZo.Tests
 			Assert.Equal(new[] { WindowHooks.HookMode.Disabled, WindowHooks.HookMode.Enabled }, modes.ToArray());
 
 			// a message to that one window reaches it the same way
-			WindowMessenger.SendCommandToWindow(SharedWindowState.ThreadHandle);
+			WindowMessenger.SendCommandToWindow(SharedWindowState.HiddenWindowHandle);
 			Assert.True(Desktop.Pump(() => focused == 2));
 
 			WindowHooks.SetFocusCurrent(null);
