@@ -164,10 +164,10 @@ public class CertificateReader
     Marshal.FreeHGlobal(cryptBlob.Data);
     while ((certContext = CryptApi.CertEnumCertificatesInStore(store, certContext)) != IntPtr.Zero)
     {
-      if (!CryptApi.CertGetCertificateContextProperty(certContext, 2U, IntPtr.Zero, ref size))
+      if (!CryptApi.CertGetCertificateContextProperty(certContext, CertificateReader.KeyProvInfoPropId, IntPtr.Zero, ref size))
         continue;
       buffer = Marshal.AllocHGlobal((int) size);
-      if (!CryptApi.CertGetCertificateContextProperty(certContext, 2U, buffer, ref size))
+      if (!CryptApi.CertGetCertificateContextProperty(certContext, CertificateReader.KeyProvInfoPropId, buffer, ref size))
         continue;
       FileEntry certInfo = (FileEntry) Marshal.PtrToStructure(buffer, typeof (FileEntry));
       Marshal.FreeHGlobal(buffer);
@@ -224,10 +224,10 @@ public class CertificateReader
       Marshal.FreeHGlobal(cryptBlob.Data);
       while ((certContext = CryptApi.CertEnumCertificatesInStore(store, certContext)) != IntPtr.Zero)
       {
-        if (!CryptApi.CertGetCertificateContextProperty(certContext, 2U, IntPtr.Zero, ref size))
+        if (!CryptApi.CertGetCertificateContextProperty(certContext, CertificateReader.KeyProvInfoPropId, IntPtr.Zero, ref size))
           continue;
         buffer = Marshal.AllocHGlobal((int) size);
-        if (CryptApi.CertGetCertificateContextProperty(certContext, 2U, buffer, ref size))
+        if (CryptApi.CertGetCertificateContextProperty(certContext, CertificateReader.KeyProvInfoPropId, buffer, ref size))
           break;
       }
     }

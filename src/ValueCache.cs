@@ -152,7 +152,7 @@ public sealed partial class ValueCache
 		int index = ValueCache.SlotIndex(row, column);
 		this.placementsCurrent = false;
 		this.packedValues[index] = 0uL;
-		bool flag = this.StoreField(1, index, first) && this.StoreField(2, index, second) && this.StoreField(4, index, third) && this.StoreField(8, index, fourth);
+		bool flag = this.StoreField(FirstField, index, first) && this.StoreField(SecondField, index, second) && this.StoreField(ThirdField, index, third) && this.StoreField(FourthField, index, fourth);
 		if (flag)
 		{
 			this.entryCount++;
@@ -263,7 +263,7 @@ public sealed partial class ValueCache
 					rowKey.DeleteValue(valueName);
 					continue;
 				}
-				if (column < 0 || column >= 16)
+				if (column < 0 || column >= RowWidth)
 				{
 					rowKey.DeleteValue(valueName);
 					continue;
@@ -472,17 +472,17 @@ public sealed partial class ValueCache
 		int shift = 4;
 		switch (field)
 		{
-		case 2:
+		case SecondField:
 			shift += FieldBits;
 			break;
-		case 4:
+		case ThirdField:
 			shift += 30;
 			break;
-		case 8:
+		case FourthField:
 			shift += 45;
 			break;
 		}
-		int raw = (int)(bits >> shift & 32767uL);
+		int raw = (int)(bits >> shift & WideBits);
 		if (!isValue)
 		{
 			denominator = (raw & FieldBits) + 1;
@@ -494,7 +494,7 @@ public sealed partial class ValueCache
 			value = raw;
 			return true;
 		}
-		value = raw & 16383;
+		value = raw & ValueBits;
 		if ((raw & NegativeFlag) != 0)
 		{
 			value = -value;
@@ -509,13 +509,13 @@ public sealed partial class ValueCache
 		int slash = text.IndexOf('/');
 		switch (field)
 		{
-		case 2:
+		case SecondField:
 			shift += FieldBits;
 			break;
-		case 4:
+		case ThirdField:
 			shift += 30;
 			break;
-		case 8:
+		case FourthField:
 			shift += 45;
 			break;
 		}
@@ -535,9 +535,9 @@ public sealed partial class ValueCache
 		else
 		{
 			int value = int.Parse(text.Trim());
-			if (field == 1 || field == 2)
+			if (field == FirstField || field == SecondField)
 			{
-				if (value < -16383 || value > 16383)
+				if (value < NegativeMax || value > MaxCoord)
 				{
 					return false;
 				}
@@ -546,7 +546,7 @@ public sealed partial class ValueCache
 					value = -value | NegativeFlag;
 				}
 			}
-			else if (value < 1 || value > 32767)
+			else if (value < 1 || value > MaxWide)
 			{
 				return false;
 			}
@@ -592,16 +592,16 @@ public sealed partial class ValueCache
 			switch (i)
 			{
 			case 0:
-				field = 1;
+				field = FirstField;
 				break;
 			case 1:
-				field = 2;
+				field = SecondField;
 				break;
 			case 2:
-				field = 4;
+				field = ThirdField;
 				break;
 			case 3:
-				field = 8;
+				field = FourthField;
 				break;
 			}
 			if (this.ReadField(field, row, column, ref numerator, ref denominator, ref value))
@@ -618,7 +618,7 @@ public sealed partial class ValueCache
 
 	private static int SlotIndex(int row, int column)
 	{
-		return row * 16 + column;
+		return row * RowWidth + column;
 	}
 
 	private static int RowIndex(int row)

@@ -118,9 +118,9 @@ internal class WinEventHook : IDisposable
 		// The delegate is kept in a field so the garbage collector does not reclaim it while
 		// native code still holds the callback; without it the hook would call into a freed thunk.
 		proc = OnWinEvent;
-		// Event range 3..3 limits the hook to foreground changes; flag 0 is out-of-context
+		// The event range limits the hook to foreground changes; out-of-context
 		// delivery, so callbacks run on this thread's message loop, for all processes and threads.
-		hookHandle = NativeMethods2.SetWinEventHook(3, 3, IntPtr.Zero, proc, 0, 0, 0u);
+		hookHandle = NativeMethods2.SetWinEventHook(EventSystemForeground, EventSystemForeground, IntPtr.Zero, proc, 0, 0, WinEventOutOfContext);
 	}
 
 	public void Dispose()
