@@ -154,10 +154,9 @@ public class CertificateReader
     if (!CryptApi.PFXIsPFXBlob(ref cryptBlob))
       return flag;
     store = CryptApi.PFXImportCertStore(ref cryptBlob, password, CertificateReader.CryptUserKeySet);
-    password = (string) null;
+    password = null;
     if (store == IntPtr.Zero)
     {
-      string errorMessage = new Win32Exception(Marshal.GetLastWin32Error()).Message;
       Marshal.FreeHGlobal(cryptBlob.Data);
       return flag;
     }
@@ -192,7 +191,7 @@ public class CertificateReader
 
   public IntPtr FindCertificateHandle(string fileName, string password)
   {
-    byte[] data = (byte[]) null;
+    byte[] data = null;
     HandleInfo cryptBlob = new HandleInfo();
     int messageIndex = 11;
     IntPtr store = IntPtr.Zero;
@@ -211,15 +210,15 @@ public class CertificateReader
       cryptBlob.Data = Marshal.AllocHGlobal(data.Length);
       Marshal.Copy(data, 0, cryptBlob.Data, data.Length);
       if (!CryptApi.PFXIsPFXBlob(ref cryptBlob))
-        throw new Exception(string.Format(Module.DecodeString("", messageIndex), (object) fileName));
+        throw new Exception(string.Format(Module.DecodeString("", messageIndex), fileName));
       store = CryptApi.PFXImportCertStore(ref cryptBlob, password, CertificateReader.CryptUserKeySet);
-      password = (string) null;
+      password = null;
       if (store == IntPtr.Zero)
       {
         string message = new Win32Exception(Marshal.GetLastWin32Error()).Message;
         int lastWin32Error = Marshal.GetLastWin32Error();
         Marshal.FreeHGlobal(cryptBlob.Data);
-        throw new Exception(string.Format(Module.DecodeString("", messageIndex), (object) message, (object) lastWin32Error));
+        throw new Exception(string.Format(Module.DecodeString("", messageIndex), message, lastWin32Error));
       }
       Marshal.FreeHGlobal(cryptBlob.Data);
       while ((certContext = CryptApi.CertEnumCertificatesInStore(store, certContext)) != IntPtr.Zero)
@@ -243,29 +242,29 @@ public class CertificateReader
 
   private bool ReadPublicKey(X509Certificate certificate)
   {
-    byte[] decoded = (byte[]) null;
+    byte[] decoded = null;
     byte[] publicKey = certificate.GetPublicKey();
     uint cbStructInfo = 0U;
-    if (!CryptApi.CryptDecodeObject(CertificateReader.encodingType, CertificateReader.RsaCspPublicKeyBlob, publicKey, (uint) publicKey.Length, 0U, (byte[]) null, ref cbStructInfo))
+    if (!CryptApi.CryptDecodeObject(CertificateReader.encodingType, CertificateReader.RsaCspPublicKeyBlob, publicKey, (uint) publicKey.Length, 0U, null, ref cbStructInfo))
       return false;
     decoded = new byte[cbStructInfo];
     CryptApi.CryptDecodeObject(CertificateReader.encodingType, CertificateReader.RsaCspPublicKeyBlob, publicKey, (uint) publicKey.Length, 0U, decoded, ref cbStructInfo);
     PacketHeader header = new PacketHeader();
-    int headerSize = Marshal.SizeOf((object) header);
+    int headerSize = Marshal.SizeOf(header);
     IntPtr headerBuffer = Marshal.AllocHGlobal(headerSize);
     Marshal.Copy(decoded, 0, headerBuffer, headerSize);
     header = (PacketHeader) Marshal.PtrToStructure(headerBuffer, typeof (PacketHeader));
     Marshal.FreeHGlobal(headerBuffer);
     this.keySize = header.BitLength;
     byte[] bytes = BitConverter.GetBytes(header.PublicExponent);
-    Array.Reverse((Array) bytes);
+    Array.Reverse(bytes);
     this.exponent = bytes;
     int modulusLength = (int) header.BitLength / 8;
     byte[] modulusBytes = new byte[modulusLength];
     try
     {
-      Array.Copy((Array) decoded, headerSize, (Array) modulusBytes, 0, modulusLength);
-      Array.Reverse((Array) modulusBytes);
+      Array.Copy(decoded, headerSize, modulusBytes, 0, modulusLength);
+      Array.Reverse(modulusBytes);
       this.modulus = modulusBytes;
     }
     catch (Exception)
@@ -277,7 +276,7 @@ public class CertificateReader
 
   public override string ToString()
   {
-    return string.Format(Module.DecodeString("", 10), (object) this.ContainerName, (object) this.ProviderName, (object) this.ProviderType, (object) this.providerTypeNames[this.ProviderType], (object) this.KeySpec, (object) this.keySpecNames[this.KeySpec], (object) this.Certificate.ToString(true), (object) this.KeySize);
+    return string.Format(Module.DecodeString("", 10), this.ContainerName, this.ProviderName, this.ProviderType, this.providerTypeNames[this.ProviderType], this.KeySpec, this.keySpecNames[this.KeySpec], this.Certificate.ToString(true), this.KeySize);
   }
 
   public bool AcquireCryptContext(string containerName, string providerName, uint providerType)
@@ -312,8 +311,8 @@ public class CertificateReader
   private static byte[] ReadFile(string fileName)
   {
     if (!File.Exists(fileName))
-      return (byte[]) null;
-    Stream stream = (Stream) new FileStream(fileName, FileMode.Open, FileAccess.Read);
+      return null;
+    Stream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
     int length = (int) stream.Length;
     byte[] buffer = new byte[length];
     stream.Seek(0L, SeekOrigin.Begin);

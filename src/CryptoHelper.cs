@@ -221,8 +221,7 @@ public class CryptoHelper{
 		RSACryptoServiceProvider provider = (RSACryptoServiceProvider)certificate.PrivateKey;
 		byte[] data = EncodeUnicode(text);
 		byte[] signature = provider.SignData(data, new SHA1CryptoServiceProvider());
-		SignedData result = SignedData.Create(certificate.GetRawCertData(), signature);
-		return result;
+		return SignedData.Create(certificate.GetRawCertData(), signature);
 	}
 
 	public static string SignWithStoreCertificate(string subjectName, string text){
@@ -236,8 +235,7 @@ public class CryptoHelper{
 		RSACryptoServiceProvider provider = (RSACryptoServiceProvider)certificate.PrivateKey;
 		byte[] data = EncodeUnicode(text);
 		byte[] signature = provider.SignData(data, new SHA1CryptoServiceProvider());
-		SignedData result = SignedData.Create(certificate.GetRawCertData(), signature);
-		return result;
+		return SignedData.Create(certificate.GetRawCertData(), signature);
 	}
 
 	public static string DecryptCertificateBase64(string certificatePath, string password, string base64){
@@ -284,8 +282,7 @@ public class CryptoHelper{
 
 	public static bool VerifyWithPublicKey(byte[] certificateData, byte[] data, byte[] signature){
 		RSACryptoServiceProvider provider = RsaKeyLoader.LoadFromCertificateBytes(certificateData);
-		bool valid = provider.VerifyData(data, new SHA1CryptoServiceProvider(), signature);
-		return valid;
+		return provider.VerifyData(data, new SHA1CryptoServiceProvider(), signature);
 	}
 
 	public static string HashText(string text){

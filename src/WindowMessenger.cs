@@ -115,8 +115,7 @@ public static class WindowMessenger
     {
         get
         {
-            IntPtr hWnd = NativeMethods2.FindWindow("WindowsForms10.Window.8.app", "Virtual DataMachine");
-            return hWnd;
+            return NativeMethods2.FindWindow("WindowsForms10.Window.8.app", "Virtual DataMachine");
         }
     }
     #endregion
