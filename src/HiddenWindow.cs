@@ -25,7 +25,7 @@ internal sealed class HiddenWindow : NativeWindow
 	protected override void OnHandleChange()
 	{
 		SharedWindowState.HiddenWindowHandle = this.Handle;
-		NativeMethods2.ChangeWindowMessageFilterEx(this.Handle, WindowMessenger.RegisteredMessage, NativeMethods2.MessageFilter.Allow, IntPtr.Zero);
+		NativeMethods.ChangeWindowMessageFilterEx(this.Handle, WindowMessenger.RegisteredMessage, NativeMethods.MessageFilter.Allow, IntPtr.Zero);
 	}
 
 	[PermissionSet(SecurityAction.Demand, Name="FullTrust")] 

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 
 /// <summary>user32, kernel32 and Magnification calls of the magnifier and the overlays.</summary>
-internal static class NativeMethods
+internal static partial class NativeMethods
 {
 	public static readonly IntPtr HWND_TOPMOST = new IntPtr(-1);
 

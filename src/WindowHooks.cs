@@ -120,7 +120,7 @@ internal class WinEventHook : IDisposable
 		proc = OnWinEvent;
 		// The event range limits the hook to foreground changes; out-of-context
 		// delivery, so callbacks run on this thread's message loop, for all processes and threads.
-		hookHandle = NativeMethods2.SetWinEventHook(EventSystemForeground, EventSystemForeground, IntPtr.Zero, proc, 0, 0, WinEventOutOfContext);
+		hookHandle = NativeMethods.SetWinEventHook(EventSystemForeground, EventSystemForeground, IntPtr.Zero, proc, 0, 0, WinEventOutOfContext);
 	}
 
 	public void Dispose()
@@ -138,7 +138,7 @@ internal class WinEventHook : IDisposable
 		}
 		if (hookHandle != IntPtr.Zero)
 		{
-			NativeMethods2.UnhookWinEvent(hookHandle);
+			NativeMethods.UnhookWinEvent(hookHandle);
 			// Clearing the handle makes a second Dispose a no-op.
 			hookHandle = IntPtr.Zero;
 		}
@@ -158,8 +158,8 @@ internal class WinEventHook : IDisposable
 			return;
 		}
 		NativeInterop.Bounds bounds = default(NativeInterop.Bounds);
-		NativeInterop.Layout layout = NativeMethods2.GetWindowPlacement(hwnd);
-		NativeMethods2.GetWindowRect(hwnd, out bounds);
+		NativeInterop.Layout layout = NativeMethods.GetWindowPlacement(hwnd);
+		NativeMethods.GetWindowRect(hwnd, out bounds);
 		WindowHooks.MoveCurrent(hwnd, bounds, layout, RectHelper.IsVisible(hwnd), RectHelper.HasSizingBorder(hwnd));
 	}
 }

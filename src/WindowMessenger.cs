@@ -17,7 +17,7 @@ public static class WindowMessenger
     #region static construct
     static WindowMessenger()
     {
-        RegisteredMessage = NativeMethods2.RegisterWindowMessage("VirtualDataMachine");
+        RegisteredMessage = NativeMethods.RegisterWindowMessage("VirtualDataMachine");
     }
     #endregion
 
@@ -25,73 +25,73 @@ public static class WindowMessenger
     #region Minimize Window
     public static void MinimizeWindow(IntPtr hWnd)
     {
-        NativeMethods2.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code3, IntPtr.Zero);
+        NativeMethods.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code3, IntPtr.Zero);
     }
     #endregion
     #region Restore Window
     public static void RestoreWindow(IntPtr hWnd)
     {
-        NativeMethods2.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code8, IntPtr.Zero);
+        NativeMethods.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code8, IntPtr.Zero);
     }
     #endregion
     #region Maximize Window
     public static void MaximizeWindow(IntPtr hWnd)
     {
-        NativeMethods2.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code5, IntPtr.Zero);
+        NativeMethods.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code5, IntPtr.Zero);
     }
     #endregion
     #region Post Command
     public static void PostCommand(IntPtr hWnd, int nValue)
     {
-        NativeMethods2.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code0, (IntPtr)nValue);
+        NativeMethods.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code0, (IntPtr)nValue);
     }
     #endregion
     #region Close Window
     public static void CloseWindow(IntPtr hWnd)
     {
-        NativeMethods2.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code1, IntPtr.Zero);
+        NativeMethods.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code1, IntPtr.Zero);
     }
     #endregion
     #region Broadcast Destroy
     public static void BroadcastDestroy()
     {
-        NativeMethods2.PostMessage(BroadcastHandle, RegisteredMessage, (IntPtr)(int)MessageCode.Code2, IntPtr.Zero);
+        NativeMethods.PostMessage(BroadcastHandle, RegisteredMessage, (IntPtr)(int)MessageCode.Code2, IntPtr.Zero);
     }
     #endregion
     #region Broadcast Command
     public static void BroadcastCommand()
     {
-        NativeMethods2.PostMessage(BroadcastHandle, RegisteredMessage, (IntPtr)(int)MessageCode.Code12, IntPtr.Zero);
+        NativeMethods.PostMessage(BroadcastHandle, RegisteredMessage, (IntPtr)(int)MessageCode.Code12, IntPtr.Zero);
     }
     #endregion
     #region Send Command To Window
     public static void SendCommandToWindow(IntPtr hWnd)
     {
-        NativeMethods2.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code12, IntPtr.Zero);
+        NativeMethods.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code12, IntPtr.Zero);
     }
     #endregion
     #region Broadcast Redraw
     public static void BroadcastRedraw()
     {
-        NativeMethods2.PostMessage(BroadcastHandle, RegisteredMessage, (IntPtr)(int)MessageCode.Code11, (IntPtr)0);
+        NativeMethods.PostMessage(BroadcastHandle, RegisteredMessage, (IntPtr)(int)MessageCode.Code11, (IntPtr)0);
     }
     #endregion
     #region Broadcast Redraw Off
     public static void BroadcastRedrawOff()
     {
-        NativeMethods2.PostMessage(BroadcastHandle, RegisteredMessage, (IntPtr)(int)MessageCode.Code11, (IntPtr)1);
+        NativeMethods.PostMessage(BroadcastHandle, RegisteredMessage, (IntPtr)(int)MessageCode.Code11, (IntPtr)1);
     }
     #endregion
 
     #region Activate Existing Instance
     public static void ActivateExistingInstance()
     {
-        IntPtr hWnd = NativeMethods2.FindWindow("WindowsForms10.Window.8.app", null);
+        IntPtr hWnd = NativeMethods.FindWindow("WindowsForms10.Window.8.app", null);
 
         if (hWnd != NativeInterop.NullHandle)
         {
             SharedWindowState.WindowHandle = hWnd;
-            NativeMethods2.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code4, IntPtr.Zero);
+            NativeMethods.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code4, IntPtr.Zero);
         }
     }
     #endregion
@@ -99,14 +99,14 @@ public static class WindowMessenger
     #region Query Window State
     public static int QueryWindowState(IntPtr hWnd)
     {
-        return NativeMethods2.SendMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code17, IntPtr.Zero);
+        return NativeMethods.SendMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code17, IntPtr.Zero);
     }
     #endregion
 
     #region Post Value
     public static void PostValue(IntPtr hWnd, uint uValue)
     {
-        NativeMethods2.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code18, (IntPtr)(long)uValue);
+        NativeMethods.PostMessage(hWnd, RegisteredMessage, (IntPtr)(int)MessageCode.Code18, (IntPtr)(long)uValue);
     }
     #endregion
 
@@ -115,7 +115,7 @@ public static class WindowMessenger
     {
         get
         {
-            return NativeMethods2.FindWindow("WindowsForms10.Window.8.app", "Virtual DataMachine");
+            return NativeMethods.FindWindow("WindowsForms10.Window.8.app", "Virtual DataMachine");
         }
     }
     #endregion
@@ -129,7 +129,7 @@ public static class WindowMessenger
 
             if (hWnd != NativeInterop.NullHandle)
             {
-                NativeMethods2.SendMessage(hWnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                NativeMethods.SendMessage(hWnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
                 return true;
             }
             return false;

@@ -42,7 +42,7 @@ namespace PririZo.Tests
 		public static NativeInterop.Bounds WindowRect(IntPtr handle)
 		{
 			NativeInterop.Bounds bounds;
-			Assert.True(NativeMethods2.GetWindowRect(handle, out bounds));
+			Assert.True(NativeMethods.GetWindowRect(handle, out bounds));
 			return bounds;
 		}
 	}

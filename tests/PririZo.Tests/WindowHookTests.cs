@@ -58,20 +58,20 @@ namespace PririZo.Tests
 				WindowHooks.SetCloseCurrent(() => closed++);
 
 				magnifier.Invert = true;
-				NativeMethods2.PostMessage(WindowMessenger.BroadcastHandle, WM_DISPLAYCHANGE, (IntPtr)24, (IntPtr)((768 << 16) | 1024));
+				NativeMethods.PostMessage(WindowMessenger.BroadcastHandle, WM_DISPLAYCHANGE, (IntPtr)24, (IntPtr)((768 << 16) | 1024));
 				Assert.True(Desktop.Pump(() => display != null));
 				Assert.Equal(new[] { 1024, 768, 24 }, display);
 				Assert.False(magnifier.Invert);
 				Assert.True(SharedWindowState.IsLoaded);
 
 				magnifier.Invert = true;
-				NativeMethods2.PostMessage(WindowMessenger.BroadcastHandle, WM_SETTINGCHANGE, (IntPtr)SPI_SETWORKAREA, IntPtr.Zero);
+				NativeMethods.PostMessage(WindowMessenger.BroadcastHandle, WM_SETTINGCHANGE, (IntPtr)SPI_SETWORKAREA, IntPtr.Zero);
 				Assert.True(Desktop.Pump(() => closed == 1));
 				Assert.False(magnifier.Invert);
 
 				// another setting changes nothing
 				magnifier.Invert = true;
-				NativeMethods2.PostMessage(WindowMessenger.BroadcastHandle, WM_SETTINGCHANGE, (IntPtr)0x0014, IntPtr.Zero);
+				NativeMethods.PostMessage(WindowMessenger.BroadcastHandle, WM_SETTINGCHANGE, (IntPtr)0x0014, IntPtr.Zero);
 				Assert.False(Desktop.Pump(() => closed > 1));
 				Assert.True(magnifier.Invert);
 

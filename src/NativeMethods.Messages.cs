@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 
 /// <summary>user32 calls of the registered messages, the window hooks and the hidden window.</summary>
-internal static class NativeMethods2
+internal static partial class NativeMethods
 {
 	internal enum MessageFilter : uint
 	{
