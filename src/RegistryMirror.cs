@@ -109,9 +109,9 @@ static public class RegistryMirror
         for (int i = 0; i < subKeyNames.Length; i++)
         {
             string text = subKeyNames[i];
-            RegistryKey registryKey = source.OpenSubKey(text);
-            RegistryKey registryKey2 = target.CreateSubKey(text);
-            CopyTree(registryKey, registryKey2);
+            RegistryKey sourceSubKey = source.OpenSubKey(text);
+            RegistryKey targetSubKey = target.CreateSubKey(text);
+            CopyTree(sourceSubKey, targetSubKey);
         }
         source.Close();
         target.Close();
