@@ -440,7 +440,8 @@ int32_t SendMessageW(HWND hwnd, UINT message, intptr_t wParam, intptr_t lParam)
 	return 0;
 }
 
-/* The window whose title (WM_NAME) is the one asked for, breadth first from the root; X has no class names. */
+/* The window whose title (WM_NAME) is the one asked for, breadth first from the root and each level from
+ * the top of the stacking order, as Windows looks from the top of the Z order; X has no class names. */
 HWND FindWindowW(const uint16_t *className, const uint16_t *windowName)
 {
 	Window found = 0;
@@ -454,7 +455,7 @@ HWND FindWindowW(const uint16_t *className, const uint16_t *windowName)
 			unsigned int n = 0;
 			if (!XQueryTree(dpy, w, &root, &parent, &children, &n))
 				continue;
-			for (unsigned int i = 0; i < n && !found; i++) {
+			for (unsigned int i = n; i-- > 0 && !found;) {
 				Atom type;
 				int format;
 				unsigned long items, after;

@@ -100,6 +100,13 @@ namespace PririZo.Tests
 			WindowMessenger.SendCommandToWindow(SharedWindowState.HiddenWindowHandle);
 			Assert.True(Desktop.Pump(() => focused == 2));
 
+			// the running program's window is found whatever its title
+			using (Form form = Desktop.ShowForm("running"))
+			{
+				WindowMessenger.ActivateExistingInstance();
+				Assert.Equal(form.Handle, SharedWindowState.WindowHandle);
+			}
+
 			WindowHooks.SetFocusCurrent(null);
 			WindowHooks.SetResizeCurrent(null);
 		}
